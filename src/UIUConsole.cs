@@ -1,6 +1,5 @@
 #region Using Statements
 using BigBang.Delegates;
-using BigBang.Messages;
 using BigBang.Shell;
 using BigBang.Win32;
 using System;

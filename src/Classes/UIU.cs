@@ -20,6 +20,7 @@ using BigBang.Log;
 using BigBang.Repository;
 using Ionic.Zip;
 using Directory = System.IO.Directory;
+using File = System.IO.File;
 
 namespace UIHelpers.Classes
 {

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing.Design;
 
-namespace UIU.Controls
+namespace UIHelpers.Controls
 {
     /// <summary>
     /// Marks every property read-only in the property grid.
