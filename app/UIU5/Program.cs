@@ -22,6 +22,8 @@ namespace UIU5
                     {
                         Controller.Instance.Log.Write(ex);
                         Console.WriteLine("UIU 5 stopped: " + ex.GetBaseException().Message);
+                        if (Controller.Instance.LicenseKey == null)
+                            Console.WriteLine("No valid License Key is registered on this PC; it can be updated with the -licensekey switch.");
                         Console.WriteLine("Log: " + Controller.Instance.Log.Path);
                         return 1;
                     }

@@ -491,7 +491,7 @@ namespace UIHelpers.Classes
 
                 if (sysprepMaintainDefaultAdminProfile)
                 {
-                    string setupScripts = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Setup\\Scripts");
+                    string setupScripts = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Setup", "Scripts");
 
                     Directory.CreateDirectory(setupScripts);
                     // The file is opened for appending, so earlier first-boot commands are kept
