@@ -21,6 +21,7 @@ public class Controller : INotifyPropertyChanged
 {
     private static readonly Lazy<Controller> instance = new Lazy<Controller>(() => new Controller());
     private bool isBusy;
+    private bool raisingIsBusy;
 
     private Controller()
     {
@@ -42,13 +43,31 @@ public class Controller : INotifyPropertyChanged
 
     public event ProgressChangedDelegate ProgressChanged;
 
+    /// <summary>The "IsBusyChanged" event is the one Mono's data bindings listen to.</summary>
+    public event EventHandler IsBusyChanged;
+
+    /// <summary>
+    /// A bound control that writes its value back while a change is being raised is ignored, so a
+    /// binding that shows the inverse (UI.SetIsBusyDisabledBinding) cannot flip the value back.
+    /// </summary>
     public bool IsBusy
     {
         get { return isBusy; }
         set
         {
+            if (raisingIsBusy)
+                return;
             isBusy = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsBusy)));
+            raisingIsBusy = true;
+            try
+            {
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsBusy)));
+                IsBusyChanged?.Invoke(this, EventArgs.Empty);
+            }
+            finally
+            {
+                raisingIsBusy = false;
+            }
         }
     }
 

@@ -33,13 +33,12 @@ namespace UIHelpers.Tests
         [Fact]
         public void UIUPMModeListsOnlyTheSharedSwitches()
         {
-            Support.OnUiThread(() =>
-            {
-                using (var console = new UIUConsole(UIUConsole.UIUConsoleModes.UIUPM))
-                {
-                    Assert.Equal(new[] { "-licensekey", "-proxy", "-changerepository", "-update", "-help" }, console.Arguments.Keys);
-                }
-            });
+            // Not disposed: like the program's, this console stays subscribed to the Controller's
+            // progress for the rest of the process, and disposing it would break later reports.
+            var console = new UIUConsole(UIUConsole.UIUConsoleModes.UIUPM);
+            GC.SuppressFinalize(console);
+
+            Assert.Equal(new[] { "-licensekey", "-proxy", "-changerepository", "-update", "-help" }, console.Arguments.Keys);
         }
 
         [Fact]
