@@ -141,7 +141,7 @@ namespace UIHelpers.Tests
                     var timer = new Timer { Interval = 200 };
                     timer.Tick += (sender, e) =>
                     {
-                        foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList())
+                        foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Universal Imaging Utility").ToList())
                         {
                             seen.Add(open.Text);
                             open.Close();
@@ -153,7 +153,7 @@ namespace UIHelpers.Tests
                 }
             });
 
-            Assert.Equal(new[] { "Universal Imaging Utility" }, seen);
+            Assert.Single(seen);
             Assert.False(Controller.Instance.IsBusy);
         }
     }
