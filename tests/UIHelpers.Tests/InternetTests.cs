@@ -129,6 +129,29 @@ namespace UIHelpers.Tests
         }
 
         [Fact]
+        public void MainScreenShowsItsTextAndPictureAndItsLinksReachTheBrowser()
+        {
+            string log = Path.Combine(Path.GetTempPath(), "xdg-open.log");
+            File.Delete(log);
+            Support.OnUiThread(() =>
+            {
+                using (var form = new Form())
+                {
+                    var main = new MainControl();
+                    form.Controls.Add(main);
+                    form.Show();
+                    Assert.StartsWith("Welcome to the Universal Imaging Utility.", Support.Field<Label>(main, "label2").Text);
+                    Assert.NotNull(Support.Field<PictureBox>(main, "pictureBox1").Image);
+                    foreach (string link in new[] { "linkLabelUIU5UserGuide_LinkClicked", "linkLabelSupport_LinkClicked" })
+                        typeof(MainControl).GetMethod(link, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(main, new object[] { null, null });
+                }
+            });
+
+            Assert.True(Support.PumpUntil(() => File.Exists(log) && File.ReadAllLines(log).Length == 2, 10));
+            Assert.Equal(new[] { "https://www.vendor.example/Support", "https://www.vendor.example/User-Guides/UIU-5-User-Guide" }, File.ReadAllLines(log).OrderBy(url => url));
+        }
+
+        [Fact]
         public void CheckForUpdatesStopsAtTheLicenseCheck()
         {
             var seen = new List<string>();
