@@ -121,12 +121,16 @@ namespace UIHelpers.Tests
             settings.WinPEDisableFirewall = true;
             settings.RepositoryClientDomainUser = @"DOMAIN\deploy";
             settings.RepositoryClientPassword = "pw";
-            Controller.Instance.BbRegistry.RepositoryPath = @"\\server\uiurepository";
+            string repository = @"\\server\" + Path.GetFileName(output);
             var busy = new List<bool>();
+            object recap = null;
 
             InMainWindow((form, wizard) =>
             {
                 Choose(wizard, ghost, client);
+                // The Deployment Settings tab follows the settings.
+                Controller.Instance.BbRegistry.RepositoryPath = repository;
+                recap = Support.Field<object>(Control<Controls.DeploymentSettingsRecapControl>(wizard, "deploymentSettingsRecapControl"), "deploymentSettingsState");
 
                 Assert.Equal("Built Custom Windows PE media successfully.", CreateMedia(wizard, () => busy.AddRange(new[] {
                     Support.Field<MenuStrip>(form, "menu").Enabled, Control<Button>(wizard, "buttonCreateMedia").Enabled, Control<Button>(wizard, "buttonCancel").Enabled })));
@@ -135,12 +139,14 @@ namespace UIHelpers.Tests
             });
 
             Assert.Equal(new[] { false, false, true }, busy);
+            Assert.Equal(new object[] { "Windows PE 10", "amd64", true, @"DOMAIN\deploy" },
+                new[] { "WinPEPlatform", "WinPEArchitecture", "WinPEDisableFirewall", "DomainUser" }.Select(name => recap.GetType().GetProperty(name).GetValue(recap)));
             Assert.Equal(ghost, settings.CustomWindowsPEWizard_GhostExecutablesDir);
             Assert.Equal(output, settings.CustomWindowsPEWizard_WinPEOutputDir);
             string wim = Path.Combine(output, "UIU_WinPE10_AMD64.wim");
             Assert.Contains("/Windows/System32/Ghost64.exe", ImageFiles(wim));
             Assert.Contains("/Windows/System32/ngctw32.exe", ImageFiles(wim));
-            Assert.Equal("wpeinit\r\nstart ngctw32.exe\nwpeutil disablefirewall\nnet use \"\\\\server\\uiurepository\" /user:DOMAIN\\deploy \"pw\"\n", Startnet(wim));
+            Assert.Equal("wpeinit\r\nstart ngctw32.exe\nwpeutil disablefirewall\nnet use \"" + repository + "\" /user:DOMAIN\\deploy \"pw\"\n", Startnet(wim));
             Assert.Contains("/sources/boot.wim", Support.Run("isoinfo", output, "-f", "-R", "-i", Path.Combine(output, "UIU_WinPE10_AMD64.iso")));
             AssertNothingLeftMounted();
         }
