@@ -21,7 +21,6 @@ public class Controller : INotifyPropertyChanged
 {
     private static readonly Lazy<Controller> instance = new Lazy<Controller>(() => new Controller());
     private bool isBusy;
-    private bool raisingIsBusy;
 
     private Controller()
     {
@@ -47,27 +46,18 @@ public class Controller : INotifyPropertyChanged
     public event EventHandler IsBusyChanged;
 
     /// <summary>
-    /// A bound control that writes its value back while a change is being raised is ignored, so a
-    /// binding that shows the inverse (UI.SetIsBusyDisabledBinding) cannot flip the value back.
+    /// Read-only to data bindings: the controls bound to it (UI.SetIsBusyEnabledBinding and
+    /// SetIsBusyDisabledBinding) show it and never write their Enabled state back into it.
     /// </summary>
+    [ReadOnly(true)]
     public bool IsBusy
     {
         get { return isBusy; }
         set
         {
-            if (raisingIsBusy)
-                return;
             isBusy = value;
-            raisingIsBusy = true;
-            try
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsBusy)));
-                IsBusyChanged?.Invoke(this, EventArgs.Empty);
-            }
-            finally
-            {
-                raisingIsBusy = false;
-            }
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsBusy)));
+            IsBusyChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 

@@ -30,16 +30,12 @@ namespace UIHelpers.Tests
 
         private static T Control<T>(CustomWinPE wizard, string name) => Support.Field<T>(wizard, name);
 
-        /// <summary>The one main window, as in the program, kept open across the tests.</summary>
-        private static UIU5.MainForm mainWindow;
-
         /// <summary>Opens Custom Windows PE from the main window's menu, walks its tabs, and runs the body on the Create Media tab.</summary>
         private void InMainWindow(Action<UIU5.MainForm, CustomWinPE> body)
         {
             Support.OnUiThread(() =>
             {
-                mainWindow = mainWindow ?? new UIU5.MainForm();
-                mainWindow.Show();
+                UIU5.MainForm mainWindow = Support.MainWindow();
                 Support.Field<MenuStrip>(mainWindow, "menu").Items[1].PerformClick();
                 var wizard = Support.Field<CustomWinPE>(mainWindow, "customWinPE");
                 var tabs = Control<TabControl>(wizard, "tabControl");

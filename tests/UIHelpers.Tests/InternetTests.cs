@@ -155,29 +155,30 @@ namespace UIHelpers.Tests
         public void CheckForUpdatesStopsAtTheLicenseCheck()
         {
             var seen = new List<string>();
+            bool menuEnabled = false;
             Support.OnUiThread(() =>
             {
-                using (var form = new Form())
+                MenuStrip menu = Support.Field<MenuStrip>(Support.MainWindow(), "menu");
+                var timer = new Timer { Interval = 200 };
+                timer.Tick += (sender, e) =>
                 {
-                    var main = new MainControl();
-                    form.Controls.Add(main);
-                    var timer = new Timer { Interval = 200 };
-                    timer.Tick += (sender, e) =>
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Universal Imaging Utility").ToList())
                     {
-                        foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Universal Imaging Utility").ToList())
-                        {
-                            seen.Add(open.Text);
-                            open.Close();
-                        }
-                    };
-                    timer.Start();
-                    main.CheckForUpdate();
-                    timer.Stop();
-                }
+                        seen.Add(open.Text);
+                        open.Close();
+                    }
+                };
+                timer.Start();
+                menu.Items[2].PerformClick();
+                timer.Stop();
+                Application.DoEvents();
+                menuEnabled = menu.Enabled;
             });
 
             Assert.Single(seen);
             Assert.False(Controller.Instance.IsBusy);
+            Assert.True(menuEnabled);
+            Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "UIU5.exe")));
         }
     }
 }
