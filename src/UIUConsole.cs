@@ -187,11 +187,6 @@ namespace UIHelpers
 			{
 				foreach (var progress in progressCollection.GetConsumingEnumerable(dispatchThreadCancellationToken))
 				{
-					if (dispatchThreadCancellationToken.IsCancellationRequested)
-					{
-						break;
-					}
-
 					// Every message overwrites the same console line. Padding to BufferWidth
 					// blanks the tail of a longer earlier message: with a 120-column buffer, a
 					// 10-character message after a 40-character one is padded to 120.

@@ -37,7 +37,11 @@ namespace UIHelpers.Tests
             {
                 try
                 {
-                    System.Threading.Thread.Sleep(1000);
+                    Assert.True(Support.PumpUntil(() =>
+                    {
+                        try { using (new System.Net.Sockets.TcpClient("127.0.0.1", int.Parse(port))) return true; }
+                        catch (System.Net.Sockets.SocketException) { return false; }
+                    }, 20), "the proxy did not start");
                     string good = Support.Uiu5(folder, "-proxy", "127.0.0.1:" + port + ":alice:pw1");
                     Assert.Contains("Password:\t********", good);
                     Assert.Contains("Connected successfully.", good);
