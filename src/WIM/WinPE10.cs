@@ -197,7 +197,7 @@ namespace UIHelpers.WIM
             // Return to command line and finish the creation of the environment.
             //  e.g.  cd "%ProgramFiles(x86)%\Windows Kits\10\Assessment and Deployment Kit\Deployment Tools\DandISetEnv.bat"
             //  e.g.  makewinpemedia.cmd /iso /f "C:\WinPE_Base" "C:\WinPE_Amd64.iso"            
-            Process process_makewinpe = new Process()
+            using Process process_makewinpe = new Process()
             {
                 StartInfo =
                 {
@@ -209,9 +209,20 @@ namespace UIHelpers.WIM
                     CreateNoWindow = true
                 }
             };
+            process_makewinpe.ErrorDataReceived += (sender, e) =>
+            {
+                if (!String.IsNullOrEmpty(e.Data))
+                {
+                    Log?.Write(BigBang.Log.TextLog2.LogLevels.ERROR, e.Data);
+                }
+            };
+            process_makewinpe.OutputDataReceived += (sender, e) => Log?.Write(e.Data);
             // The commands run in order in one shell. DandISetEnv.bat sets up the environment so
             // that makewinpemedia.cmd can be found by name, so it must come first.
             process_makewinpe.Start();
+            // Output is drained as it comes, so the shell cannot block on a full pipe.
+            process_makewinpe.BeginErrorReadLine();
+            process_makewinpe.BeginOutputReadLine();
 
             // command line deployment tools environment initialization
             process_makewinpe.StandardInput.WriteLine(string.Format("\"{0}\"", Path.Combine(WADKDeploymentToolsDI.FullName, "DandISetEnv.bat")));
@@ -219,9 +230,15 @@ namespace UIHelpers.WIM
             process_makewinpe.StandardInput.WriteLine(string.Format("makewinpemedia.cmd /iso /f \"{0}\" \"{1}\"", WinPERootDI.FullName, isoOutputPath));
             // Exit command line
             process_makewinpe.StandardInput.WriteLine("exit");
-            // This blocks until cmd runs "exit". The method waits for the shell to end but does
-            // not check makewinpemedia's result.
+            // This blocks until cmd runs "exit", which ends the shell with makewinpemedia's result.
             process_makewinpe.WaitForExit();
+            if (process_makewinpe.ExitCode != 0)
+            {
+                Log?.Write(BigBang.Log.TextLog2.LogLevels.ERROR, "Creating .ISO Media failed: makewinpemedia returned " + process_makewinpe.ExitCode);
+                Log?.RestoreIndent();
+                Log?.Write();
+                return false;
+            }
 
             Log?.Write("Created .ISO Media successfully.");
             Log?.RestoreIndent();
@@ -266,10 +283,10 @@ namespace UIHelpers.WIM
 
             // If removable disk is larger than 32GB, only use 32GB because Windows cannot create partitions larger than this amount.
             int sizeMB = 0;
-            // The threshold is in decimal bytes: 32 * 1,000,000,000 = 32,000,000,000. Drives at or
-            // above it get 32,000 MB. Below it, the size is bytes / 1,048,576; for example,
-            // 16,000,000,000 bytes gives 15,258 MB. The size is only used when uefi is true.
-            if (driveInfo.TotalSize >= (32 * 1000000000L))
+            // The threshold is 32,000 MB of 1,048,576 bytes, the size the partition is capped at.
+            // Drives at or above it get 32,000 MB. Below it, the size is bytes / 1,048,576; for
+            // example, 16,000,000,000 bytes gives 15,258 MB. The size is only used when uefi is true.
+            if (driveInfo.TotalSize >= (32 * 1000 * 1024 * 1024L))
             {
                 sizeMB = 32 * 1000;
             }
@@ -320,7 +337,7 @@ namespace UIHelpers.WIM
                 process_diskpart.StandardInput.WriteLine("EXIT");
                 process_diskpart.WaitForExit();
                 Log?.Write();
-                // The exit code is only logged. The copy below runs whatever diskpart returned.
+                // The copy below runs only when diskpart succeeded.
                 if (process_diskpart.ExitCode == 0)
                 {
                     Log?.Write("DISKPART finished successfully.");
@@ -328,6 +345,9 @@ namespace UIHelpers.WIM
                 else
                 {
                     Log?.Write(BigBang.Log.TextLog2.LogLevels.ERROR, "DISKPART encountered an error: " + process_diskpart.ExitCode);
+                    Log?.RestoreIndent();
+                    Log?.Write();
+                    return false;
                 }
                 Log?.Write();
             }
@@ -345,6 +365,7 @@ namespace UIHelpers.WIM
                 true);
 
             Log?.Write("Copied Windows PE files successfully.");
+            Log?.RestoreIndent();
 
             return true;
         }

@@ -163,7 +163,7 @@ namespace UIHelpers.WIM
 			File.Copy(Path.Combine(WinPERootDI.FullName, "winpe.wim"), Path.Combine(WinPERootDI.FullName, @"ISO\sources\boot.wim"), true);
 
 			// Execute the Microsoft Windows PE CMD environment and execute the commands to create the .ISO
-			Process p = new Process();
+			using Process p = new Process();
 			p.StartInfo = new ProcessStartInfo
 			{
 				FileName = "cmd.exe",
@@ -173,15 +173,32 @@ namespace UIHelpers.WIM
 				UseShellExecute = false,
 				CreateNoWindow = true,
 			};
+			p.ErrorDataReceived += (sender, e) =>
+			{
+				if (!string.IsNullOrEmpty(e.Data))
+				{
+					Log?.Write(TextLog2.LogLevels.ERROR, e.Data);
+				}
+			};
+			p.OutputDataReceived += (sender, e) => Log?.Write(e.Data);
 			p.Start();
+			// Output is drained as it comes, so the shell cannot block on a full pipe.
+			p.BeginErrorReadLine();
+			p.BeginOutputReadLine();
 			// pesetenv.cmd sets up the PE tools environment in this cmd session, so it has to run
 			// before oscdimg, which is invoked without a path.
 			p.StandardInput.WriteLine($"\"{Path.Combine(WAIKDIToolsPETools.FullName, "pesetenv.cmd")}\"");
 			p.StandardInput.WriteLine($"oscdimg -n -b\"{Path.Combine(WinPERootDI.FullName, "etfsboot.com")}\" \"{Path.Combine(WinPERootDI.FullName, "ISO")}\" \"{isoOutputPath}\"");
 			p.StandardInput.WriteLine("exit");
-			// Only the cmd session's exit is waited on; oscdimg's result is not checked, so
-			// success is logged whatever the output.
+			// "exit" ends the cmd session with oscdimg's result.
 			p.WaitForExit();
+			if (p.ExitCode != 0)
+			{
+				Log?.Write(TextLog2.LogLevels.ERROR, "Creating .ISO Media failed: oscdimg returned " + p.ExitCode.ToString());
+				Log?.RestoreIndent();
+				Log?.Write();
+				return false;
+			}
 
 			Log?.Write("Created .ISO Media successfully.");
 			Log?.RestoreIndent();
@@ -228,10 +245,10 @@ namespace UIHelpers.WIM
 			}
 
 			int sizeMB = 0;
-			// UEFI partitions are capped at 32000 MB, keeping the FAT32 volume formattable by
-			// diskpart; e.g. a 64 GB stick gets SIZE=32000, while an 8,000,000,000-byte stick gets
-			// 7629 MB.
-			if (driveInfo.TotalSize >= 32000000000)
+			// UEFI partitions are capped at 32000 MB (of 1,048,576 bytes), keeping the FAT32 volume
+			// formattable by diskpart; e.g. a 64 GB stick gets SIZE=32000, while an
+			// 8,000,000,000-byte stick gets 7629 MB.
+			if (driveInfo.TotalSize >= 32000L * 1024 * 1024)
 			{
 				sizeMB = 32000;
 			}
@@ -295,9 +312,11 @@ namespace UIHelpers.WIM
 				}
 				else
 				{
-					// A diskpart failure is only logged; the copy below still runs and the method
-					// still returns true.
+					// The drive is not prepared, so nothing is copied to it.
 					Log?.Write(TextLog2.LogLevels.ERROR, "DISKPART encountered an error: " + p.ExitCode.ToString());
+					Log?.RestoreIndent();
+					Log?.Write();
+					return false;
 				}
 				Log?.Write();
 			}

@@ -194,7 +194,7 @@ namespace UIHelpers.WIM
 			ReportProgress(0, 0, true, "Creating .ISO Media");
 
 			// Execute the Microsoft Windows PE CMD environment and execute the commands to create the .ISO
-			Process p = new Process();
+			using Process p = new Process();
 			p.StartInfo = new ProcessStartInfo
 			{
 				FileName = "cmd.exe",
@@ -204,7 +204,18 @@ namespace UIHelpers.WIM
 				UseShellExecute = false,
 				CreateNoWindow = true,
 			};
+			p.ErrorDataReceived += (sender, e) =>
+			{
+				if (!string.IsNullOrEmpty(e.Data))
+				{
+					Log?.Write(TextLog2.LogLevels.ERROR, e.Data);
+				}
+			};
+			p.OutputDataReceived += (sender, e) => Log?.Write(e.Data);
 			p.Start();
+			// Output is drained as it comes, so the shell cannot block on a full pipe.
+			p.BeginErrorReadLine();
+			p.BeginOutputReadLine();
 			// DandISetEnv.bat puts makewinpemedia.cmd on the path for this cmd session, so it must
 			// run first.
 			p.StandardInput.WriteLine($"\"{Path.Combine(WADKDeploymentToolsDI.FullName, "DandISetEnv.bat")}\"");
@@ -212,7 +223,15 @@ namespace UIHelpers.WIM
 			// can answer a prompt on the redirected input.
 			p.StandardInput.WriteLine($"makewinpemedia.cmd /iso /f \"{WinPERootDI.FullName}\" \"{isoOutputPath}\"");
 			p.StandardInput.WriteLine("exit");
+			// "exit" ends the shell with makewinpemedia's result.
 			p.WaitForExit();
+			if (p.ExitCode != 0)
+			{
+				Log?.Write(TextLog2.LogLevels.ERROR, "Creating .ISO Media failed: makewinpemedia returned " + p.ExitCode.ToString());
+				Log?.RestoreIndent();
+				Log?.Write();
+				return false;
+			}
 
 			Log?.Write("Created .ISO Media successfully.");
 			Log?.RestoreIndent();
@@ -258,9 +277,9 @@ namespace UIHelpers.WIM
 			}
 
 			int sizeMB = 0;
-			// UEFI partitions are capped at 32000 MB for FAT32; e.g. a 16,000,000,000-byte drive
-			// gives 15258 MB.
-			if (driveInfo.TotalSize >= 32000000000)
+			// UEFI partitions are capped at 32000 MB (of 1,048,576 bytes) for FAT32; e.g. a
+			// 16,000,000,000-byte drive gives 15258 MB.
+			if (driveInfo.TotalSize >= 32000L * 1024 * 1024)
 			{
 				sizeMB = 32000;
 			}
@@ -320,7 +339,11 @@ namespace UIHelpers.WIM
 				}
 				else
 				{
+					// The drive is not prepared, so nothing is copied to it.
 					Log?.Write(TextLog2.LogLevels.ERROR, "DISKPART encountered an error: " + p.ExitCode.ToString());
+					Log?.RestoreIndent();
+					Log?.Write();
+					return false;
 				}
 				Log?.Write();
 			}
@@ -330,6 +353,7 @@ namespace UIHelpers.WIM
 				ReportProgress(current, total, false, $"Copying Windows PE...");
 			});
 			Log?.Write("Copied Windows PE files successfully.");
+			Log?.RestoreIndent();
 			return true;
 		}
 		#endregion

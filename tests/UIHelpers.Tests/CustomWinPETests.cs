@@ -169,6 +169,34 @@ namespace UIHelpers.Tests
             Assert.DoesNotContain(DismApi.GetMountedImages(), image => image.MountPath.Contains(UIUPath.AppDataLocalTemp));
         }
 
+        [Theory]
+        [InlineData("WinPE30")]
+        [InlineData("WinPE4050")]
+        [InlineData("WinPE10")]
+        public void IsoCreationReadsTheKitsToolOutputAndFailsWhenTheToolFails(string platform)
+        {
+            // The kit's tools may write more than a pipe holds before they read their commands.
+            string noisy = Support.TempDir();
+            File.WriteAllText(Path.Combine(noisy, "cmd.exe"), "#!/bin/sh\nhead -c 100000 /dev/zero | tr '\\0' x\necho\nexec '" + Path.Combine(Support.Root, "stubs/windows/cmd.exe") + "'\n");
+            Support.Run("chmod", noisy, "+x", "cmd.exe");
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", noisy + ":" + path);
+            var winpe = (WIM.WinPEBase)Activator.CreateInstance(typeof(WIM.WinPEBase).Assembly.GetType("UIHelpers.WIM." + platform),
+                BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { Controller.Instance.Log, Path.Combine(output, "DISM.log") }, null);
+            try
+            {
+                Assert.True(winpe.CopyPE(WIM.Architectures.AMD64, Path.Combine(output, "pe")));
+                var iso = System.Threading.Tasks.Task.Run(() => winpe.CreateISOMedia(Path.Combine(output, "winpe.iso")));
+                Assert.True(iso.Wait(60000) && iso.Result, "the ISO was not made");
+                Assert.False(winpe.CreateISOMedia(Path.Combine(output, "missing", "winpe.iso")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                winpe.Dispose();
+            }
+        }
+
         [Fact]
         public void CreateMediaIsEnabledOnlyWithTheGhostFilesAndAnOutputFolder()
         {
