@@ -46,7 +46,8 @@ namespace UIHelpers
             {
                 if (disposing)
                 {
-					// Dispose Progress Collection
+					// Dispose Progress Collection, once the Controller no longer reports to it
+					Controller.ProgressChanged -= ReportProgress;
 					progressCollection.CompleteAdding();
                     // CompleteAdding runs first, so nothing new can be queued while this waits for
                     // the queue to empty.
@@ -190,8 +191,10 @@ namespace UIHelpers
 					// Every message overwrites the same console line. Padding to BufferWidth
 					// blanks the tail of a longer earlier message: with a 120-column buffer, a
 					// 10-character message after a 40-character one is padded to 120.
-					System.Console.SetCursorPosition(0, System.Console.CursorTop);
-					System.Console.Write("\r" + progress.Item4.PadRight(System.Console.BufferWidth));
+					// Output going to a file or a pipe has no cursor or buffer to set or read.
+					if (!System.Console.IsOutputRedirected)
+						System.Console.SetCursorPosition(0, System.Console.CursorTop);
+					System.Console.Write("\r" + progress.Item4.PadRight(System.Console.IsOutputRedirected ? 0 : System.Console.BufferWidth));
 
 					// Indeterminate reports ignore the step counts.
 					if (progress.Item3)
@@ -378,7 +381,7 @@ namespace UIHelpers
 			// LF
 			System.Console.WriteLine();
 
-			System.Console.WriteLine("  Arguments: \"" + Environment.CommandLine.ToLower() + "\"");
+			System.Console.WriteLine("  Arguments: \"" + MaskedCommandLine().ToLower() + "\"");
 
 			// LF
 			System.Console.WriteLine();
@@ -398,7 +401,8 @@ namespace UIHelpers
 
 			if (argList.Contains("-licensekey"))
 			{
-				string licensekey = argList[argList.IndexOf("-licensekey") + 1];
+				// With no key after the switch, the empty key is refused like any invalid one.
+				string licensekey = argList.ElementAtOrDefault(argList.IndexOf("-licensekey") + 1) ?? string.Empty;
 
 				try
 				{
@@ -466,6 +470,26 @@ namespace UIHelpers
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// The command line, with the licence key and the proxy and repository passwords masked as
+		/// the switches' own output masks them.
+		/// </summary>
+		private string MaskedCommandLine()
+		{
+			var args = new List<string>(argList);
+			int i = args.IndexOf("-licensekey") + 1;
+			if (i > 0 && i < args.Count)
+				args[i] = "********";
+			i = args.IndexOf("-proxy") + 1;
+			string[] proxy = i > 0 && i < args.Count ? args[i].Split(':') : new string[0];
+			if (proxy.Length > 3 && proxy[3].Length > 0)
+				args[i] = string.Join(":", proxy.Take(3)) + ":********";
+			i = args.IndexOf("-changerepository") + 3;
+			if (i > 2 && i < args.Count && !args[i].StartsWith("-"))
+				args[i] = "********";
+			return string.Join(" ", args.Select(arg => arg.Contains(" ") ? "\"" + arg + "\"" : arg));
 		}
 
 		private void ConfigureProxy()

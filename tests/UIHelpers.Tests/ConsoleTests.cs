@@ -33,8 +33,8 @@ namespace UIHelpers.Tests
         [Fact]
         public void UIUPMModeListsOnlyTheSharedSwitches()
         {
-            // Not disposed: like the program's, this console stays subscribed to the Controller's
-            // progress for the rest of the process, and disposing it would break later reports.
+            // Not disposed: Dispose frees the console and sends Enter to the active window, which
+            // here may be the tests' shared main window.
             var console = new UIUConsole(UIUConsole.UIUConsoleModes.UIUPM);
             GC.SuppressFinalize(console);
 
@@ -47,6 +47,7 @@ namespace UIHelpers.Tests
             string output = Support.Uiu5(folder, "-licensekey", "ABC-123", "-changerepository", folder, "-update", "components");
 
             Assert.Contains("Error updating License Key: ", output);
+            Assert.DoesNotContain("abc-123", output.ToLowerInvariant());
             Assert.DoesNotContain("Changing Repository", output);
             Assert.DoesNotContain("Updating Repository", output);
         }
@@ -58,7 +59,7 @@ namespace UIHelpers.Tests
 
             Assert.Contains("Domain\\Username:\tDOMAIN\\user", output);
             Assert.Contains("Password:\t\t********", output);
-            Assert.DoesNotContain("secret", output.Substring(output.IndexOf("Changing Repository")));
+            Assert.DoesNotContain("secret", output);
             Assert.Contains("Connected to Repository \"" + folder + "\" successfully.", output);
         }
 

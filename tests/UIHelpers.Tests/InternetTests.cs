@@ -44,6 +44,7 @@ namespace UIHelpers.Tests
                     }, 20), "the proxy did not start");
                     string good = Support.Uiu5(folder, "-proxy", "127.0.0.1:" + port + ":alice:pw1");
                     Assert.Contains("Password:\t********", good);
+                    Assert.DoesNotContain("pw1", good);
                     Assert.Contains("Connected successfully.", good);
                     Assert.Contains("Connection failed: ", Support.Uiu5(folder, "-proxy", "127.0.0.1:" + port + ":alice:wrong"));
                 }
