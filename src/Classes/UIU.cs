@@ -502,7 +502,7 @@ namespace UIHelpers.Classes
                     }
                 }
 
-                Process sysprep = new Process();
+                using Process sysprep = new Process();
 
                 sysprep.StartInfo.FileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "sysprep\\sysprep.exe");
                 sysprep.StartInfo.Arguments = "/generalize /oobe";
@@ -514,20 +514,9 @@ namespace UIHelpers.Classes
                     sysprep.StartInfo.Arguments += " /quiet";
                 }
 
-                // Reboot takes precedence over shutdown; with neither, /quit leaves Sysprep
-                // without powering off.
-                if (sysprepReboot)
-                {
-                    sysprep.StartInfo.Arguments += " /reboot";
-                }
-                else if (sysprepShutdown)
-                {
-                    sysprep.StartInfo.Arguments += " /shutdown";
-                }
-                else
-                {
-                    sysprep.StartInfo.Arguments += " /quit";
-                }
+                // Sysprep quits without powering off, so UIUPrep is staged below before this PC
+                // reboots or shuts down.
+                sysprep.StartInfo.Arguments += " /quit";
 
                 if (!string.IsNullOrWhiteSpace(sysprepAnswerFilePath))
                 {
@@ -554,6 +543,12 @@ namespace UIHelpers.Classes
                 // Runs only after Sysprep succeeds. The custom folder is passed whenever a custom
                 // path was given, even if nothing was copied.
                 StageUIUPrep(!string.IsNullOrWhiteSpace(customPath), promptForComputerName, signedDriversOnly, advancedSwitches);
+
+                // Reboot takes precedence over shutdown; with neither, this PC stays on.
+                if (sysprepReboot || sysprepShutdown)
+                {
+                    Process.Start("shutdown", sysprepReboot ? "/r" : "/s").Dispose();
+                }
             }
 
             return true;
@@ -605,7 +600,9 @@ namespace UIHelpers.Classes
                 {
                     // Needs write access to the Setup key, so a process without administrator
                     // rights fails here and the exception propagates to the caller.
-                    hklm.OpenSubKey("SYSTEM").OpenSubKey("Setup", true).SetValue("CmdLine", commandLine.ToString());
+                    using (Microsoft.Win32.RegistryKey system = hklm.OpenSubKey("SYSTEM"))
+                    using (Microsoft.Win32.RegistryKey setup = system.OpenSubKey("Setup", true))
+                        setup.SetValue("CmdLine", commandLine.ToString());
                 }
                 Controller.Log.Write("UIUPrep staged successfully.");
             }

@@ -73,19 +73,11 @@ namespace UIHelpers.Tests
             string answerFile = Path.Combine(folder, "answer file.xml");
             string output = Support.Uiu5(folder, "-cmcli", "-cmsysprepquiet", "-cmsysprepshutdown", "-cmsysprepanswerfilepath", "\"" + answerFile + "\"", "-cmsysprepmaintaindefaultadminprofile");
 
-            Assert.Equal(new[] { "/generalize", "/oobe", "/quiet", "/shutdown", "/unattend:" + answerFile }, SysprepSwitches);
+            // Sysprep quits rather than shuts down, so UIUPrep can be staged before this PC goes down.
+            Assert.Equal(new[] { "/generalize", "/oobe", "/quiet", "/quit", "/unattend:" + answerFile }, SysprepSwitches);
             Assert.Equal("net user administrator /active:yes", File.ReadAllText(Path.Combine(folder, "Setup", "Scripts", "SetupComplete.cmd")).Trim());
             Assert.Contains("No valid License Key is registered on this PC", output);
             Assert.DoesNotContain("Classic Mode has completed.", output);
-        }
-
-        [Fact]
-        public void SysprepRebootWinsOverShutdownAndQuitsWithNeither()
-        {
-            Support.Uiu5(folder, "-cmcli", "-cmsysprepshutdown", "-cmsysprepreboot");
-            Support.Uiu5(folder, "-cmcli");
-
-            Assert.Equal(new[] { "/generalize", "/oobe", "/reboot", "/generalize", "/oobe", "/quit" }, SysprepSwitches);
         }
 
         [Fact]
