@@ -10,6 +10,7 @@ namespace UIHelpers.Controls
         private DeploymentSettingsState deploymentSettingsState;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.PropertyGrid propertyGrid;
+        private System.ComponentModel.PropertyChangedEventHandler bbRegistryChanged;
         private Controller Controller
         {
             get { return Controller.Instance; }
@@ -26,7 +27,7 @@ namespace UIHelpers.Controls
 
             deploymentSettingsState = new DeploymentSettingsState();
 
-            Controller.BbRegistry.PropertyChanged += (sender, e) =>
+            Controller.BbRegistry.PropertyChanged += bbRegistryChanged = (sender, e) =>
             {
                 if (this.Created)
                     RefreshPropertyGrid();
@@ -61,13 +62,21 @@ namespace UIHelpers.Controls
                 deploymentSettingsState.AdvancedSwtiches = Controller.UIU5Registry.AdvancedSwitches;
                 propertyGrid.SelectedObject = deploymentSettingsState;
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                // The grid keeps its earlier values; the log tells why.
+                Controller.Log?.Write(ex);
+            }
         }
 
         // Protected Methods (1) 
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                Controller.BbRegistry.PropertyChanged -= bbRegistryChanged;
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();

@@ -63,7 +63,16 @@ namespace UIHelpers.Controls
             }
 
             Controller.IsBusy = true;
-            await CheckForUpdateAsync(true);
+            try
+            {
+                await CheckForUpdateAsync(true);
+            }
+            catch (Exception ex)
+            {
+                // A failed lookup or download is reported, and the window is no longer busy.
+                Controller.Log.Write(ex);
+                Controller.ReportProgress(0, 0, false, "Unable to check for updates: " + ex.Message);
+            }
             Controller.IsBusy = false;
         }
 
@@ -202,10 +211,12 @@ namespace UIHelpers.Controls
             };
 
 
-            Task.Run(() =>
+            // A failure of the background check is logged and reported, not lost.
+            Task.Run(() => CheckForUpdateAsync(false)).ContinueWith(task =>
             {
-                CheckForUpdateAsync(false);
-            });
+                Controller.Log.Write(task.Exception);
+                Controller.ReportProgress(0, 0, false, "Unable to check for updates: " + task.Exception.GetBaseException().Message);
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         protected override void Dispose(bool disposing)

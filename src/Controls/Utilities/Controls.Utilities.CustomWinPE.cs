@@ -151,6 +151,8 @@ namespace UIHelpers.Controls.Utilities
                         control.Enabled = true;
 
                     this.buttonCancel.Enabled = false;
+                    // Create Media stays disabled while the output folder or Ghost paths are invalid.
+                    this.tabCreateMedia_PropertyChanged(this, null);
                 }
             }
         }
@@ -204,8 +206,6 @@ namespace UIHelpers.Controls.Utilities
                     {
                         result = await WinPECreator2.CreateMedia(WinPECreator2.MediaCreationWizard.CustomWindowsPE, flags,
                           this.Controller.UIU5Registry.CustomWindowsPEWizard_WinPEOutputDir);
-                        // Reached only when CreateMedia returns without throwing.
-                        Classes.UIU.CleanupMountpoints();
                     }
                     catch (Exception ex)
                     {
@@ -214,6 +214,11 @@ namespace UIHelpers.Controls.Utilities
                         result = false;
                         this.Controller.Log.Write(ex);
                         this.Controller.Log.Write();
+                    }
+                    finally
+                    {
+                        // Runs after a failed or cancelled build too, so no image is left mounted.
+                        Classes.UIU.CleanupMountpoints();
                     }
                     return;
                 });
@@ -240,7 +245,7 @@ namespace UIHelpers.Controls.Utilities
 
         private void buttonBrowseDestinationPath_Click(object sender, EventArgs e)
         {
-            var dialog = new FolderBrowserDialog();
+            using var dialog = new FolderBrowserDialog();
             dialog.Description = "Choose a directory to store the customized Windows PE image";
             dialog.RootFolder = Environment.SpecialFolder.Desktop;
             dialog.ShowNewFolderButton = true;
@@ -270,7 +275,7 @@ namespace UIHelpers.Controls.Utilities
 
         private void buttonBrowseGhostClientDirectory_Click(object sender, EventArgs e)
         {
-            var dialog = new FolderBrowserDialog();
+            using var dialog = new FolderBrowserDialog();
             dialog.RootFolder = Environment.SpecialFolder.Desktop;
             dialog.Description = "Please select the Ghost installation directory, or a directory containing the Ghost Client (ngctw32.exe) executable file.";
             if (dialog.ShowDialog() == DialogResult.OK)
@@ -289,7 +294,7 @@ namespace UIHelpers.Controls.Utilities
 
         private void buttonBrowseGhostExecutablesDirectory_Click(object sender, EventArgs e)
         {
-            var dialog = new FolderBrowserDialog();
+            using var dialog = new FolderBrowserDialog();
             dialog.RootFolder = Environment.SpecialFolder.Desktop;
             dialog.Description = "Please select the Ghost installation directory, or a directory containing the Ghost32.exe and Ghost64.exe executable files.";
             if (dialog.ShowDialog() == DialogResult.OK)
@@ -308,6 +313,8 @@ namespace UIHelpers.Controls.Utilities
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+                this.Controller.PropertyChanged -= this.Controller_PropertyChanged;
             if (disposing && (this.components != null))
                 this.components.Dispose();
             base.Dispose(disposing);
