@@ -173,7 +173,7 @@ namespace UIHelpers.Tests
         [InlineData("WinPE30")]
         [InlineData("WinPE4050")]
         [InlineData("WinPE10")]
-        public void IsoCreationReadsTheKitsToolOutputAndFailsWhenTheToolFails(string platform)
+        public async System.Threading.Tasks.Task IsoCreationReadsTheKitsToolOutputAndFailsWhenTheToolFails(string platform)
         {
             // The kit's tools may write more than a pipe holds before they read their commands.
             string noisy = Support.TempDir();
@@ -187,7 +187,7 @@ namespace UIHelpers.Tests
             {
                 Assert.True(winpe.CopyPE(WIM.Architectures.AMD64, Path.Combine(output, "pe")));
                 var iso = System.Threading.Tasks.Task.Run(() => winpe.CreateISOMedia(Path.Combine(output, "winpe.iso")));
-                Assert.True(iso.Wait(60000) && iso.Result, "the ISO was not made");
+                Assert.True(await System.Threading.Tasks.Task.WhenAny(iso, System.Threading.Tasks.Task.Delay(60000)) == iso && await iso, "the ISO was not made");
                 Assert.False(winpe.CreateISOMedia(Path.Combine(output, "missing", "winpe.iso")));
             }
             finally
