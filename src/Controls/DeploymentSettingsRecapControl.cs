@@ -59,7 +59,7 @@ namespace UIHelpers.Controls
                 deploymentSettingsState.WinPEDisableFirewall = Controller.UIU5Registry.WinPEDisableFirewall;
                 deploymentSettingsState.DomainUser = Controller.UIU5Registry.RepositoryClientDomainUser;
                 deploymentSettingsState.Password = Controller.UIU5Registry.RepositoryClientPassword;
-                deploymentSettingsState.AdvancedSwtiches = Controller.UIU5Registry.AdvancedSwitches;
+                deploymentSettingsState.AdvancedSwitches = Controller.UIU5Registry.AdvancedSwitches;
                 propertyGrid.SelectedObject = deploymentSettingsState;
             }
             catch (Exception ex)

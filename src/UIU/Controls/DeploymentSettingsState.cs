@@ -59,7 +59,7 @@ namespace UIHelpers.Controls
         [Category("Advanced")]
         [DisplayName("Advanced Switches")]
         [Description("abc 123")]
-        public string AdvancedSwtiches { get; set; }
+        public string AdvancedSwitches { get; set; }
 
     }
 }
