@@ -82,8 +82,8 @@ namespace UIHelpers.Controls
         {
             try
             {
-                using (var _ = new WebClient())
-                using (_.OpenRead(@"http://clients3.google.com/generate_204"))
+                using (var testClient = new WebClient())
+                using (testClient.OpenRead(@"http://clients3.google.com/generate_204"))
                 { }
             }
             catch
@@ -160,9 +160,9 @@ namespace UIHelpers.Controls
                 Controller.ReportProgress(0, 0, true, "The UIU will now update and restart. Please wait.");
                 await Task.Delay(3000);
 
-                string updateBat = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uiu_updater.exe");
+                string updaterPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uiu_updater.exe");
 
-                BigBang.Resources.ExtractResource("UIHelpers.Resources.Updater.Updater.exe", true, updateBat);
+                BigBang.Resources.ExtractResource("UIHelpers.Resources.Updater.Updater.exe", true, updaterPath);
 
                 var updaterSI = new ProcessStartInfo();
                 updaterSI.Arguments = string.Format("{0} \"{1}\" \"{2}\" \"{3}\"",
@@ -173,7 +173,7 @@ namespace UIHelpers.Controls
                 updaterSI.WindowStyle = ProcessWindowStyle.Hidden;
                 updaterSI.UseShellExecute = false;
                 updaterSI.CreateNoWindow = true;
-                updaterSI.FileName = updateBat;
+                updaterSI.FileName = updaterPath;
 
                 Process.Start(updaterSI);
 
