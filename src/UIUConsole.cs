@@ -750,11 +750,8 @@ a UIU Repository Import (*.IMP) file.");
 			// Wait blocks until Universalize finishes, so success is set before it is read below.
 			Task.Run(async () =>
 			{
-				Task<bool> t = UIHelpers.Classes.UIU.Universalize(true, repositoryImpPath, customPath, onlineUpdate, signedDriversOnly, computerName, advancedSwitches, skipSysprep, 
+				success = await UIHelpers.Classes.UIU.Universalize(true, repositoryImpPath, customPath, onlineUpdate, signedDriversOnly, computerName, advancedSwitches, skipSysprep, 
 					sysprepAnswerFilePath, sysprepMaintainDefaultAdminProfile, sysprepQuiet, sysprepShutdown, sysprepReboot);
-				await t;
-				success = t.Result;
-				return;
 			}).Wait();
 
 			// The notification appears only on success.

@@ -100,7 +100,7 @@ namespace UIHelpers.Controls.Utilities
         {
             base.OnLoad(e);
             this.deploymentSettingsRecapControl.RefreshPropertyGrid();
-            this.Controller.PropertyChanged += this.Controller_PropertyChanged; ;
+            this.Controller.PropertyChanged += this.Controller_PropertyChanged;
 
             // These calls must run after InitializeComponent has filled the panels, or
             // FormControls stays empty and a build cannot lock the page.
